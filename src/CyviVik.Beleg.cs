@@ -130,7 +130,7 @@ namespace CyviVik.Beleg
             {
                 foreach (var dokument in response.dokumente)
                 {
-                    var tmpFile = $@"{TmpDir}\{dokument.id}{Path.GetExtension(dokument.dateiname)}";
+                    var tmpFile = Path.Combine(TmpDir, $"{dokument.id}{Path.GetExtension(dokument.dateiname)}");
                     var fiFile = new FileInfo(tmpFile);
                     if (!fiFile.Exists || fiFile.Length != dokument.dokument_bin.Length)
                     {
@@ -238,7 +238,7 @@ namespace CyviVik.Beleg
             {
                 foreach (var dokument in response.dokumente)
                 {
-                    var tmpFile = $@"{TmpDir}\{dokument.id}{Path.GetExtension(dokument.dateiname)}";
+                    var tmpFile = Path.Combine(TmpDir, $"{dokument.id}{Path.GetExtension(dokument.dateiname)}");
                     if(!string.IsNullOrWhiteSpace(dokument.infos))
                         Log?.Warn($"{SessionID} Infos Dokumente Request: {dokument.infos}");
 
