@@ -279,7 +279,7 @@ namespace CyviVik.Beleg
             {
                 //webservice requests bei einen request nicht oder nicht alle dokumente zurück bekommen
                 // und dokument lokal vorhanden...
-                if (!(response?.dokumente?.Any(f => f.id == dok_id)).GetValueOrDefault(true) && tmpFiles.Any(f => f.Contains(DokIdFileName(dok_id))))
+                if (!(response?.dokumente?.Any(f => f.id == dok_id)).GetValueOrDefault(false) && tmpFiles.Any(f => f.Contains(DokIdFileName(dok_id))))
                 {
                     var tmpFile = tmpFiles.First(f => f.Contains(DokIdFileName(dok_id)));
                     if (File.Exists(tmpFile))
@@ -300,7 +300,7 @@ namespace CyviVik.Beleg
         /// <returns></returns>
         private static string DokIdFileName(long dok_id)
         {
-            return string.Format(@"\{0}\{1}.", CyviVikBelegTmpSub, dok_id);
+            return string.Format("{0}{1}{0}{2}.", Path.DirectorySeparatorChar, CyviVikBelegTmpSub, dok_id);
         }
         #endregion
 

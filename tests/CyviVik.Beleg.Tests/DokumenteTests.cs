@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -49,14 +50,46 @@ namespace CyviVik.Beleg.Tests
         }
 
         [Fact]
-        public void WebserviceNichtErreichbar_FehlerGeloggtUndEnde()
+        public void WebserviceNichtErreichbar_FehlerGeloggt_LokalesDokumentÖffnet()
         {
             var lauf = new Lauf();
             lauf.Einstellung("CyvivikWebServiceUrl", "http://localhost:9/ws_alpha");
-            Assert.Equal(0, lauf.Starte("/dok_id:4001", "/fbnr:56_60001_77"));
+            var lokal = Path.Combine(lauf.TmpDir, "4002.txt");
+            File.WriteAllText(lokal, "lokal");
+            Assert.Equal(0, lauf.Starte("/dok_id:4001_4002", "/fbnr:56_60001_77"));
             Assert.Equal(2, lauf.Ausgabe.Split("ERROR").Length - 1);
             Assert.Contains("Ende ...", lauf.Ausgabe);
-            Assert.Empty(lauf.Geöffnet);
+            Assert.Equal(new[] { lokal }, lauf.Geöffnet);
+        }
+
+        [Fact]
+        public void DokId_ZweiterLauf_ÖffnetLokaleDateienOhneAnfrage()
+        {
+            server.Dokument(5001, "7_8_9", "Rechnung.pdf");
+            server.Dokument(5002, "7_8_9", "Notiz.txt");
+            var lauf = new Lauf();
+            lauf.Starte("/dok_id:5001_5002");
+            Assert.True(lauf.Angefragt);
+            Assert.Equal(0, lauf.Starte("/dok_id:5001_5002"));
+            Assert.Contains("Keine Webservice Requests nötig", lauf.Ausgabe);
+            Assert.False(lauf.Angefragt);
+            Assert.Equal(new[] { Path.Combine(lauf.TmpDir, "5001.pdf"), Path.Combine(lauf.TmpDir, "5002.txt") }, lauf.Geöffnet);
+        }
+
+        [Fact]
+        public void TempBereinigung_LöschtDateienÄlterAlsEinstellung()
+        {
+            var lauf = new Lauf();
+            lauf.Einstellung("TempFilesLoeschenNachMinuten", "60");
+            var alt = Path.Combine(lauf.TmpDir, "alt.txt");
+            var neu = Path.Combine(lauf.TmpDir, "neu.txt");
+            File.WriteAllText(alt, "alt");
+            File.WriteAllText(neu, "neu");
+            File.SetCreationTime(alt, DateTime.Now.AddMinutes(-120));
+            File.SetCreationTime(neu, DateTime.Now.AddMinutes(-30));
+            Assert.Equal(0, lauf.Starte());
+            Assert.False(File.Exists(alt));
+            Assert.True(File.Exists(neu));
         }
     }
 }
