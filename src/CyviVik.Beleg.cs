@@ -514,7 +514,7 @@ namespace CyviVik.Beleg
             string htmlCode = "";
             try
             {
-                htmlCode = System.IO.File.ReadAllText(CurrentDir + @"\" + htmlFile);
+                htmlCode = System.IO.File.ReadAllText(Path.Combine(CurrentDir, htmlFile));
             }
             catch (Exception)
             {
@@ -544,7 +544,7 @@ namespace CyviVik.Beleg
                 //FileExtBelegInHtmlEinbetten
                 if (BelegInHtmlEinbetten)
                 {
-                    var belegFile = System.IO.Path.GetDirectoryName(tmpFile) + $@"\html-{Guid.NewGuid()}.html";
+                    var belegFile = Path.Combine(System.IO.Path.GetDirectoryName(tmpFile), $"html-{Guid.NewGuid()}.html");
                     var htmlCode = GetHtmlCode(BelegEinbettenInHtml, new Dictionary<string, string>
                     {
                         { "BelegFile", "file://" + tmpFile.Replace("\\","/") },
