@@ -25,9 +25,10 @@ namespace CyviVik.Beleg.Tests
             Temp = Path.Combine(ordner, "tmp");
             TmpDir = Path.Combine(Temp, "CyviVik.Beleg");
             Directory.CreateDirectory(TmpDir);
-            foreach (var datei in Directory.GetFiles(Pfad("Programm"), "*", SearchOption.AllDirectories))
+            var gebaut = Pfad("Programm");
+            foreach (var datei in Directory.GetFiles(gebaut, "*", SearchOption.AllDirectories))
             {
-                var ziel = Path.Combine(Programm, Path.GetRelativePath(Pfad("Programm"), datei));
+                var ziel = Path.Combine(Programm, Path.GetRelativePath(gebaut, datei));
                 Directory.CreateDirectory(Path.GetDirectoryName(ziel));
                 File.Copy(datei, ziel);
             }
