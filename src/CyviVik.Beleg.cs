@@ -369,7 +369,7 @@ namespace CyviVik.Beleg
             try
             {
                 var strTmp = settingsReader.GetValue("TempFilesLoeschenNachMinuten", Type.GetType("System.String")).ToString();
-                int.TryParse(strTmp, out TempFilesLöschenNachMinuten);
+                if (int.TryParse(strTmp, out int minuten)) TempFilesLöschenNachMinuten = minuten;
             }
             catch (Exception ex)
             {
@@ -539,7 +539,7 @@ namespace CyviVik.Beleg
         private static string GetShellFileName(string tmpFile)
         {
             string fileExtension = System.IO.Path.GetExtension(tmpFile).ToLower();
-            if (FileExtBelegInHtmlEinbetten.Contains(fileExtension))
+            if (FileExtBelegInHtmlEinbetten.Split(',').Any(ext => ext.Trim() == fileExtension))
             {
                 //FileExtBelegInHtmlEinbetten
                 if (BelegInHtmlEinbetten)
