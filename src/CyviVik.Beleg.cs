@@ -8,7 +8,6 @@ using System.Linq;
 using CyviVik.Beleg.Requests;
 using System.Reflection;
 using System.Configuration;
-using Console = System.Console;
 
 namespace CyviVik.Beleg
 {
@@ -314,8 +313,7 @@ namespace CyviVik.Beleg
             get
             {
                 string executingFile = Assembly.GetExecutingAssembly().Location;
-                string directory = Path.GetDirectoryName(executingFile);
-                return directory;
+                return Path.GetDirectoryName(executingFile);
             }
         }
 
@@ -514,7 +512,7 @@ namespace CyviVik.Beleg
             string htmlCode = "";
             try
             {
-                htmlCode = System.IO.File.ReadAllText(Path.Combine(CurrentDir, htmlFile));
+                htmlCode = File.ReadAllText(Path.Combine(CurrentDir, htmlFile));
             }
             catch (Exception)
             {
@@ -538,23 +536,23 @@ namespace CyviVik.Beleg
         /// <returns></returns>
         private static string GetShellFileName(string tmpFile)
         {
-            string fileExtension = System.IO.Path.GetExtension(tmpFile).ToLower();
+            string fileExtension = Path.GetExtension(tmpFile).ToLower();
             if (FileExtBelegInHtmlEinbetten.Split(',').Any(ext => ext.Trim() == fileExtension))
             {
                 //FileExtBelegInHtmlEinbetten
                 if (BelegInHtmlEinbetten)
                 {
-                    var belegFile = Path.Combine(System.IO.Path.GetDirectoryName(tmpFile), $"html-{Guid.NewGuid()}.html");
+                    var belegFile = Path.Combine(Path.GetDirectoryName(tmpFile), $"html-{Guid.NewGuid()}.html");
                     var htmlCode = GetHtmlCode(BelegEinbettenInHtml, new Dictionary<string, string>
                     {
                         { "BelegFile", "file://" + tmpFile.Replace("\\","/") },
-                        { "Title", System.IO.Path.GetFileNameWithoutExtension(tmpFile)}
+                        { "Title", Path.GetFileNameWithoutExtension(tmpFile)}
                     });
                     if (!string.IsNullOrEmpty(htmlCode))
                     {
                         try
                         {
-                            System.IO.File.WriteAllText(belegFile, htmlCode);
+                            File.WriteAllText(belegFile, htmlCode);
                             return belegFile;
                         }
                         catch (Exception ex)
